@@ -1,0 +1,26 @@
+// Stand-in for ScriptHookVDotNet's GTA.Script, not the real API; World.RunFrame raises Tick.
+using System;
+using System.Threading;
+
+namespace GTA
+{
+    public abstract class Script
+    {
+        public event EventHandler Tick;
+
+        // Blocks the calling script for that many milliseconds.
+        public static void Wait(int ms)
+        {
+            Thread.Sleep(ms);
+        }
+
+        internal void RaiseTick()
+        {
+            EventHandler tick = Tick;
+            if (tick != null)
+            {
+                tick(this, EventArgs.Empty);
+            }
+        }
+    }
+}
