@@ -22,6 +22,7 @@ namespace MultiBeachNpcPath.Tests
         private readonly MultiPathNpcScript _script;
         private readonly List<PathConfig> _paths;
         private readonly DateTime _loaded;
+        private readonly string _loadOutput;
 
         public MultiPathNpcScriptTests()
         {
@@ -35,7 +36,7 @@ namespace MultiBeachNpcPath.Tests
             _loaded = DateTime.Now;
             _script = new MultiPathNpcScript();
             Console.SetOut(stdout);
-            Assert.Contains("9路径NPC脚本加载完成，每条独立100米激活判定", console.ToString());
+            _loadOutput = console.ToString();
             _paths = (List<PathConfig>)typeof(MultiPathNpcScript)
                 .GetField("_allPathList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_script);
         }
@@ -69,6 +70,7 @@ namespace MultiBeachNpcPath.Tests
         [Fact]
         public void LoadsAndSpawnsOneNpcEvery3SecondsOnEachPathInRange()
         {
+            Assert.Contains("9路径NPC脚本加载完成，每条独立100米激活判定", _loadOutput);
             PlacePlayerAt(3);
             RunFramesUntil(() => World.GetAllPeds().Length > 0, _loaded.AddSeconds(4));
             Assert.True(DateTime.Now >= _loaded.AddSeconds(3));
