@@ -68,7 +68,7 @@ namespace MultiBeachNpcPath.Tests
         }
 
         [Fact]
-        public void LoadsAndSpawnsOneNpcEvery3SecondsOnEachPathInRange()
+        public void LoadsAndSpawnsTheFirstNpcAfter3SecondsOnEachPathInRange()
         {
             Assert.Contains("9路径NPC脚本加载完成，每条独立100米激活判定", _loadOutput);
             PlacePlayerAt(3);
