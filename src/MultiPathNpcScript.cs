@@ -47,6 +47,8 @@ namespace MultiBeachNpcPath
         private const float SpawnGap = 3.0f;
         private const float JumpWaitDel = 5.0f;
         private const float RunSpeed = 5.2f;
+        // An NPC that has not arrived this many seconds after its spawn is stuck and is deleted.
+        private const float RunTimeout = 20.0f;
         private readonly Random _rand = new Random();
 
         // ====================== 路径1 ======================
@@ -121,6 +123,7 @@ namespace MultiBeachNpcPath
 
             // 启动全局主循环
             Tick += MainGlobalLoop;
+            Aborted += OnAborted;
             Console.WriteLine("9路径NPC脚本加载完成，每条独立100米激活判定");
         }
 
@@ -149,7 +152,7 @@ namespace MultiBeachNpcPath
                 // ====================== 100米以内：出生冷却判定满足 → 出生1个NPC ======================
                 double sinceLastSpawn = (DateTime.Now - path.LastSpawnCd).TotalSeconds;
                 // With SpawnGap at 3 s, a path spawns at most one NPC every 3 seconds while the
-                // player is in range, and the list has no upper bound.
+                // player is in range; each NPC is gone within RunTimeout + JumpWaitDel seconds.
                 if (sinceLastSpawn >= SpawnGap)
                 {
                     SpawnOneNpcForPath(path);
@@ -187,10 +190,11 @@ namespace MultiBeachNpcPath
 
             // 生成NPC
             Ped npc = World.CreatePed(modelObj, path.SpawnStart, dirHeading);
+            modelObj.MarkAsNoLongerNeeded();
             if (npc == null || !npc.Exists()) return;
 
-            // Persistent peds are not cleaned up by the game, so every NPC must be removed either
-            // by the 5 s timer or by ClearSinglePathNpc.
+            // Persistent peds are not cleaned up by the game, so every NPC must be removed by the
+            // 5 s timer, by RunTimeout, by ClearSinglePathNpc or when the script is aborted.
             npc.IsPersistent = true;
             // BlockPermanentEvents keeps the NPC from reacting to world events, so it stays on its
             // run.
@@ -258,6 +262,12 @@ namespace MultiBeachNpcPath
                         // it.
                         path.NpcList[i] = item;
                     }
+                    else if ((DateTime.Now - item.SpawnTime).TotalSeconds >= RunTimeout)
+                    {
+                        npc.Task.ClearAll();
+                        npc.Delete();
+                        path.NpcList.RemoveAt(i);
+                    }
                 }
                 else
                 {
@@ -289,6 +299,15 @@ namespace MultiBeachNpcPath
             }
             // Clears the list even for entries whose ped no longer exists.
             path.NpcList.Clear();
+        }
+
+        // Deletes every path's NPCs when the script is aborted or reloaded, as they are persistent.
+        private void OnAborted(object sender, EventArgs e)
+        {
+            for (int i = 0; i < _allPathList.Count; i++)
+            {
+                ClearSinglePathNpc(_allPathList[i]);
+            }
         }
     }
 }

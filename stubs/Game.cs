@@ -29,5 +29,11 @@ namespace GTA
         {
             IsLoaded = true;
         }
+
+        // Releases the model; peds already made of it keep it.
+        public void MarkAsNoLongerNeeded()
+        {
+            IsLoaded = false;
+        }
     }
 }

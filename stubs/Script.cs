@@ -7,6 +7,10 @@ namespace GTA
     public abstract class Script
     {
         public event EventHandler Tick;
+        // Raised by the host when it aborts or reloads the script; nothing here does.
+#pragma warning disable 67
+        public event EventHandler Aborted;
+#pragma warning restore 67
 
         // Blocks the calling script for that many milliseconds.
         public static void Wait(int ms)

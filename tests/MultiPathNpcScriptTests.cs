@@ -113,6 +113,23 @@ namespace MultiBeachNpcPath.Tests
         }
 
         [Fact]
+        public void NpcThatNeverArrivesIsDeleted20SecondsAfterItsSpawn()
+        {
+            // Path 1 is the only path within 100 m of its spawn point; its first NPC is blocked where it stands.
+            PlacePlayerAt(1);
+            RunFramesUntil(() => World.GetAllPeds().Length > 0, _loaded.AddSeconds(4));
+            DateTime spawned = DateTime.Now;
+            Ped npc = World.GetAllPeds().Single();
+            npc.MaxSpeed = 0f;
+
+            RunFramesUntil(spawned.AddSeconds(19.8));
+            Assert.True(npc.Exists() && npc.Task.IsRunning);
+            RunFramesUntil(spawned.AddSeconds(20.2));
+            Assert.False(npc.Exists());
+            Assert.DoesNotContain(_paths[0].NpcList, item => item.NpcObj == npc);
+        }
+
+        [Fact]
         public void LeavingTheRangeDeletesThatPathsNpcsAtOnceAndOthersKeepTheirs()
         {
             PlacePlayerAt(3);
