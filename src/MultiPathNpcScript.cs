@@ -11,7 +11,7 @@ namespace MultiBeachNpcPath
         public Ped NpcObj;
         public DateTime SpawnTime;
         public bool ArrivedEnd;
-        public DateTime JumpFinishTime;
+        public DateTime JumpStartTime;
     }
 
     // 路径配置数据类
@@ -254,9 +254,8 @@ namespace MultiBeachNpcPath
                         npc.Heading = (path.RunEnd - npc.Position).ToHeading();
                         npc.Task.Jump();
 
-                        // Despite the name, this holds the moment the jump starts; deletion comes
-                        // JumpWaitDel (5 s) after that.
-                        item.JumpFinishTime = DateTime.Now;
+                        // Deletion comes JumpWaitDel (5 s) after the jump starts.
+                        item.JumpStartTime = DateTime.Now;
                         // SingleNpcData is a class, so this write-back stores the same reference
                         // already in the list; the fields set above are already visible through
                         // it.
@@ -271,7 +270,7 @@ namespace MultiBeachNpcPath
                 }
                 else
                 {
-                    double jumpAlreadySec = (DateTime.Now - item.JumpFinishTime).TotalSeconds;
+                    double jumpAlreadySec = (DateTime.Now - item.JumpStartTime).TotalSeconds;
                     if (jumpAlreadySec >= JumpWaitDel)
                     {
                         npc.Task.ClearAll();
