@@ -256,10 +256,6 @@ namespace MultiBeachNpcPath
 
                         // Deletion comes JumpWaitDel (5 s) after the jump starts.
                         item.JumpStartTime = DateTime.Now;
-                        // SingleNpcData is a class, so this write-back stores the same reference
-                        // already in the list; the fields set above are already visible through
-                        // it.
-                        path.NpcList[i] = item;
                     }
                     else if ((DateTime.Now - item.SpawnTime).TotalSeconds >= RunTimeout)
                     {
